@@ -209,8 +209,8 @@ public class GameManager : MonoBehaviour {
 		Player = Instantiate(CurrentCar.Model, LevelData.instance.spawn.position, LevelData.instance.spawn.rotation) as GameObject;
 		playerRigidbody = Player.GetComponent<Rigidbody>();
 		playerController = Player.GetComponent<CarControllerV2>();
-		playerController.maxSpeed = CurrentCar.StartPower + (CurrentCar.PowerUpgrade + Account.instance.PowerPerUpgrade);
-		playerController.EngineTorque = CurrentCar.StartTorque + (CurrentCar.TorqueUpgrade + Account.instance.TorquePerUpgrade);
+		playerController.maxSpeed = CurrentCar.StartPower + (CurrentCar.PowerUpgrade * Account.instance.PowerPerUpgrade);
+		playerController.EngineTorque = CurrentCar.StartTorque + (CurrentCar.TorqueUpgrade * Account.instance.TorquePerUpgrade);
 
 		foreach(Transform t in ((Transform)Player.transform.FindChild("WheelColliders")).transform)
         {
