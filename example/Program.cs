@@ -39,11 +39,6 @@ public static class Program
 					target = InterfaceManager.instance;
 					method = typeof(InterfaceManager).GetMethod(words[0]);
 				}
-				if (method == null)
-				{
-					Console.WriteLine("No such method or command: " + words[0]);
-					continue;
-				}
 				ParameterInfo[] parameters = method.GetParameters();
 				method.Invoke(target, parameters.Length == 0 ? null : new[] { Convert.ChangeType(words[1], parameters[0].ParameterType, CultureInfo.InvariantCulture) });
 				Engine.Run(0.02f);
