@@ -186,7 +186,7 @@ public class GameManager : MonoBehaviour {
 	
 	public void StopDrift()
     {
-		if(Mathf.RoundToInt(Time.time - driftStartTime) >= 1)
+		if(driftStarted && Mathf.RoundToInt(Time.time - driftStartTime) >= 1)
         {
             int currentScore = Mathf.RoundToInt((getDriftScore() + driftScore) * CurrentCar.scoreMultiplier) / 10;
 

@@ -96,6 +96,9 @@ public class LevelTests
 		Assert.NotEqual(firstCombo, ui.Combo.Text);
 		game.StopDrift();
 		Assert.Equal(banked, ScoreManager.instance.Score > 0);
+		int score = ScoreManager.instance.Score;
+		game.EndRun();
+		Assert.Equal(score, ScoreManager.instance.Score);
 	}
 
 	[Fact]
