@@ -563,41 +563,41 @@ public class GameManager : MonoBehaviour {
 				setCounter++;
 				string entry2 = Account.instance.currentLadder.Round1[i + setCounter];
 				
-				int bleh;
+				int winnerIndex;
 
 				if(entry1 == "Player" || entry2 == "Player")
                 {
-					bleh = 0;
+					winnerIndex = 0;
 					if(entry2 == "Player")
                     {
 						if(Account.instance.currentLadder.playerWins)
                         {
-							bleh = 1;
+							winnerIndex = 1;
 						}
                     }
                     else if(!Account.instance.currentLadder.playerWins)
                     {
-						bleh = 1;
+						winnerIndex = 1;
 					}
                 }
                 else
                 {
-					bleh = Random.Range(0,2);
+					winnerIndex = Random.Range(0,2);
 				}
 				
 				string winner = string.Empty;
 
-				if(bleh == 0)
+				if(winnerIndex == 0)
                 {
 					winner = entry1;
 				}
 
-				if(bleh == 1)
+				if(winnerIndex == 1)
                 {
 					winner = entry2;
 				}
 				
-				dfLabel loser = InterfaceManager.instance.LadderEntries[i + (setCounter - bleh)];
+				dfLabel loser = InterfaceManager.instance.LadderEntries[i + (setCounter - winnerIndex)];
 				loser.Color = Color.grey;
 				
 				yield return new WaitForSeconds(0.5f);
@@ -682,42 +682,42 @@ public class GameManager : MonoBehaviour {
 				setCounter++;
 				string entry2 = Account.instance.currentLadder.Round2[i + setCounter];
 				
-				int bleh;
+				int winnerIndex;
 				
 				if(entry1 == "Player" || entry2 == "Player")
 				{
-					bleh = 0;
+					winnerIndex = 0;
 					
 					if(entry2 == "Player")
 					{
 						if(Account.instance.currentLadder.playerWins)
 						{
-							bleh = 1;
+							winnerIndex = 1;
 						}
 					}
 					else if(!Account.instance.currentLadder.playerWins)
 					{
-						bleh = 1;
+						winnerIndex = 1;
 					}
 				}
 				else
 				{
-					bleh = Random.Range(0,2);
+					winnerIndex = Random.Range(0,2);
 				}
 				
 				string winner = string.Empty;
 				
-				if(bleh == 0)
+				if(winnerIndex == 0)
 				{
 					winner = entry1;
 				}
 				
-				if(bleh == 1)
+				if(winnerIndex == 1)
 				{
 					winner = entry2;
 				}
 				
-				dfLabel loser = InterfaceManager.instance.LadderEntries[8 + i + (setCounter - bleh)];
+				dfLabel loser = InterfaceManager.instance.LadderEntries[8 + i + (setCounter - winnerIndex)];
 				loser.Color = Color.grey;
 				
 				yield return new WaitForSeconds(0.5f);
@@ -810,38 +810,38 @@ public class GameManager : MonoBehaviour {
 			string entry1 = Account.instance.currentLadder.Round3[0];
 			string entry2 = Account.instance.currentLadder.Round3[1];
 			
-			int bleh;
+			int winnerIndex;
 			
 			if(entry1 == "Player" || entry2 == "Player")
 			{
-				bleh = 0;
+				winnerIndex = 0;
 				
 				if(entry2 == "Player")
 				{
 					if(Account.instance.currentLadder.playerWins)
 					{
-						bleh = 1;
+						winnerIndex = 1;
 					}
 				}
 				else if(!Account.instance.currentLadder.playerWins)
 				{
-					bleh = 1;
+					winnerIndex = 1;
 				}
 			}
 			else
 			{
-				bleh = Random.Range(0,2);
+				winnerIndex = Random.Range(0,2);
 			}
 			
 			dfLabel loser = null;
 			
-			if(bleh == 0)
+			if(winnerIndex == 0)
 			{
 				Account.instance.currentLadder.winner = entry1;
 				loser = InterfaceManager.instance.LadderEntries[13];
 			}
 			
-			if(bleh == 1)
+			if(winnerIndex == 1)
 			{
 				Account.instance.currentLadder.winner = entry2;
 				loser = InterfaceManager.instance.LadderEntries[12];
