@@ -212,7 +212,7 @@ public class GameManager : MonoBehaviour {
 		playerController.maxSpeed = CurrentCar.StartPower + (CurrentCar.PowerUpgrade * Account.instance.PowerPerUpgrade);
 		playerController.EngineTorque = CurrentCar.StartTorque + (CurrentCar.TorqueUpgrade * Account.instance.TorquePerUpgrade);
 
-		foreach(Transform t in ((Transform)Player.transform.FindChild("WheelColliders")).transform)
+		foreach(Transform t in Player.transform.FindChild("WheelColliders"))
         {
 			WheelCollider wheelCollider = t.GetComponent<WheelCollider>();
 			wheelCollider.forwardFriction = Account.instance.getForwardWheelCollider(Account.instance.CurrentCar, CurrentCar.NitroUpgrade);
@@ -485,7 +485,7 @@ public class GameManager : MonoBehaviour {
 			yield return new WaitForSeconds(0.1f);
 		}
         
-        if (( Account.instance.currentSession.currentLevel >= 4) )
+        if (Account.instance.currentSession.currentLevel >= 4)
         {
             InterfaceManager.instance.EndCareerButton.IsVisible = true;
             InterfaceManager.instance.NextScoreButton.IsVisible = false;
@@ -547,7 +547,7 @@ public class GameManager : MonoBehaviour {
 			Transform tform = InterfaceManager.instance.Round2.transform;
 
 			foreach(Transform label in tform){
-				(label).GetComponent<dfLabel>().IsVisible = false;
+				label.GetComponent<dfLabel>().IsVisible = false;
 			}
             InterfaceManager.instance.Round2.IsVisible = true;
             InterfaceManager.instance.Round3.IsVisible = false;
@@ -636,7 +636,7 @@ public class GameManager : MonoBehaviour {
 			
 			foreach(Transform label in tform)
             {
-				(label).GetComponent<dfLabel>().IsVisible = false;
+				label.GetComponent<dfLabel>().IsVisible = false;
 			}
             InterfaceManager.instance.Round2.IsVisible = true;
             InterfaceManager.instance.Round3.IsVisible = true;
