@@ -479,8 +479,7 @@ public class GameManager : MonoBehaviour {
 					InterfaceManager.instance.ScoreSelection.Position.z);
 
                 InterfaceManager.instance.ScoreSelection.IsVisible = true;
-				placement = i;
-				placement++;
+				placement = i + 1;
 			}
 			yield return new WaitForSeconds(0.1f);
 		}
@@ -544,9 +543,7 @@ public class GameManager : MonoBehaviour {
         InterfaceManager.instance.NextLadderButton.IsVisible = false;
 
 		if(Account.instance.currentLadder.currentRound == 0){
-			Transform tform = InterfaceManager.instance.Round2.transform;
-
-			foreach(Transform label in tform){
+			foreach(Transform label in InterfaceManager.instance.Round2.transform){
 				label.GetComponent<dfLabel>().IsVisible = false;
 			}
             InterfaceManager.instance.Round2.IsVisible = true;
@@ -632,9 +629,7 @@ public class GameManager : MonoBehaviour {
 		}
 		else if(Account.instance.currentLadder.currentRound == 1)
 		{
-			Transform tform = InterfaceManager.instance.Round3.transform;
-			
-			foreach(Transform label in tform)
+			foreach(Transform label in InterfaceManager.instance.Round3.transform)
             {
 				label.GetComponent<dfLabel>().IsVisible = false;
 			}
