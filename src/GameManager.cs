@@ -169,8 +169,8 @@ public class GameManager : MonoBehaviour {
 	
 	public int getDriftScore()
     {
-        float distsquare = distTravelled / (Time.time - driftStartTime);
-        return Mathf.RoundToInt((Time.time - driftStartTime) * (d_scorePerSecond * (distsquare * distsquare))) / 20;
+        float averageSpeed = distTravelled / (Time.time - driftStartTime);
+        return Mathf.RoundToInt((Time.time - driftStartTime) * (d_scorePerSecond * (averageSpeed * averageSpeed))) / 20;
 	}
 	
 	public void StartDrift()
